@@ -10,6 +10,19 @@ public sealed record CoreThemeBundle(
     LayoutTokens Layout,
     Dictionary<string, string> Semantic);
 
+public sealed class ColorTokens
+{
+}
+
+public sealed class RadiusTokens
+{
+    public string Pill { get; init; } = string.Empty;
+}
+
+public sealed class LayoutTokens
+{
+}
+
 public sealed class ElevationColorTokens
 {
     public string ShadowLight { get; init; } = string.Empty;
