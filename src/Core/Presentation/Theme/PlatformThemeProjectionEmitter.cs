@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.Text;
 using System.Text.Json;
-using Core.Presentation.Theme;
 
 namespace Core.Presentation.Theme;
 
@@ -109,7 +108,7 @@ public static class PlatformThemeProjectionEmitter
         var sb = new StringBuilder();
         sb.AppendLine("<ResourceDictionary xmlns=\"https://github.com/avaloniaui\"");
         sb.AppendLine("                    xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\">");
-        AppendEntries(sb, values, includeBrushes, isAvalonia: true);
+        AppendEntries(sb, values, includeBrushes);
         sb.AppendLine("</ResourceDictionary>");
         return sb.ToString();
     }
@@ -120,12 +119,12 @@ public static class PlatformThemeProjectionEmitter
         sb.AppendLine("<?xml version=\"1.0\" encoding=\"utf-8\" ?>");
         sb.AppendLine("<ResourceDictionary xmlns=\"http://schemas.microsoft.com/dotnet/2021/maui\"");
         sb.AppendLine("                    xmlns:x=\"http://schemas.microsoft.com/winfx/2009/xaml\">");
-        AppendEntries(sb, values, includeBrushes, isAvalonia: false);
+        AppendEntries(sb, values, includeBrushes);
         sb.AppendLine("</ResourceDictionary>");
         return sb.ToString();
     }
 
-    private static void AppendEntries(StringBuilder sb, IReadOnlyDictionary<string, string> values, bool includeBrushes, bool isAvalonia)
+    private static void AppendEntries(StringBuilder sb, IReadOnlyDictionary<string, string> values, bool includeBrushes)
     {
         foreach (var kv in values.OrderBy(p => p.Key, StringComparer.OrdinalIgnoreCase))
         {
@@ -134,8 +133,7 @@ public static class PlatformThemeProjectionEmitter
                 sb.AppendLine($"  <Color x:Key=\"{Escape(kv.Key)}\">{kv.Value}</Color>");
                 if (includeBrushes)
                 {
-                    var brushType = isAvalonia ? "SolidColorBrush" : "SolidColorBrush";
-                    sb.AppendLine($"  <{brushType} x:Key=\"brush.{Escape(kv.Key)}\" Color=\"{{StaticResource {Escape(kv.Key)}}}\" />");
+                    sb.AppendLine($"  <SolidColorBrush x:Key=\"brush.{Escape(kv.Key)}\" Color=\"{{StaticResource {Escape(kv.Key)}}}\" />");
                 }
                 continue;
             }
@@ -198,26 +196,26 @@ public static class PlatformThemeProjectionEmitter
 
     private static string ResolveCoreSourceRoot(string repoRoot)
     {
-        var candidate1 = Path.Combine(repoRoot, "Core");
-        var candidate1Theme = Path.Combine(candidate1, "Presentation", "tokens", "color.core-gray.json");
-        if (Directory.Exists(candidate1) && File.Exists(candidate1Theme))
-            return candidate1;
+        var monorepoCandidate = Path.Combine(repoRoot, "Core");
+        var monorepoSentinel = Path.Combine(monorepoCandidate, "Presentation", "tokens", "color.core-gray.json");
+        if (Directory.Exists(monorepoCandidate) && File.Exists(monorepoSentinel))
+            return monorepoCandidate;
 
-        var candidate2 = Path.Combine(repoRoot, "_src");
-        var candidate2Theme = Path.Combine(candidate2, "Core.Presentation", "tokens", "color.core-gray.json");
-        if (Directory.Exists(candidate2) && File.Exists(candidate2Theme))
-            return candidate2;
+        var tier1BootstrapCandidate = Path.Combine(repoRoot, "_src");
+        var tier1BootstrapSentinel = Path.Combine(tier1BootstrapCandidate, "Core.Presentation", "tokens", "color.core-gray.json");
+        if (Directory.Exists(tier1BootstrapCandidate) && File.Exists(tier1BootstrapSentinel))
+            return tier1BootstrapCandidate;
 
-        var candidate3 = Path.Combine(repoRoot, "Core", "_src");
-        var candidate3Theme = Path.Combine(candidate3, "Core.Presentation", "tokens", "color.core-gray.json");
-        if (Directory.Exists(candidate3) && File.Exists(candidate3Theme))
-            return candidate3;
+        var tier3BootstrapCandidate = Path.Combine(repoRoot, "Core", "_src");
+        var tier3BootstrapSentinel = Path.Combine(tier3BootstrapCandidate, "Core.Presentation", "tokens", "color.core-gray.json");
+        if (Directory.Exists(tier3BootstrapCandidate) && File.Exists(tier3BootstrapSentinel))
+            return tier3BootstrapCandidate;
 
 
-        var candidate4 = Path.Combine(repoRoot, "Core", "src");
-        var candidate4Theme = Path.Combine(candidate4, "Core.Presentation", "tokens", "color.core-gray.json");
-        if (Directory.Exists(candidate4) && File.Exists(candidate4Theme))
-            return candidate4;
+        var tier3Candidate = Path.Combine(repoRoot, "Core", "src");
+        var tier3Sentinel = Path.Combine(tier3Candidate, "Core.Presentation", "tokens", "color.core-gray.json");
+        if (Directory.Exists(tier3Candidate) && File.Exists(tier3Sentinel))
+            return tier3Candidate;
 
         throw new DirectoryNotFoundException($"Could not locate Core.Presentation under '{repoRoot}'. Expected Core/Presentation or repo _src/Core.Presentation layout.");
     }
